@@ -7,7 +7,6 @@ using System.Linq;
 using BepInEx.Configuration;
 using DiskCardGame;
 using InscryptionAPI;
-using InscryptionAPI.Guid;
 using InscryptionAPI.Card;
 using InscryptionAPI.Encounters;
 using static DiskCardGame.EncounterBlueprintData;

@@ -1,10 +1,8 @@
 using BepInEx.Configuration;
 using HarmonyLib;
 using DiskCardGame;
-using Pixelplacement;
 using System.Collections;
 using InscryptionAPI.Card;
-using GBC;
 using UnityEngine;
 using System.Linq;
 using System;
