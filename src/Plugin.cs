@@ -89,23 +89,23 @@ namespace extended_scales
             if (LifeCounterObject != null)
             {
                 var card = LifeCounterObject.GetComponent<PlayableCard>();
-                string inputAttack = "";
+                string counterText;
                 if (!configAlternateDisplay.Value)
                 {
                     // Only positive values get an explicit plus sign; negatives already carry a
                     // minus and zero shows as "0".
-                    inputAttack = LifeManager.Instance.Balance > 0 ? $"+{LifeManager.Instance.Balance}" : $"{LifeManager.Instance.Balance}";
+                    counterText = LifeManager.Instance.Balance > 0 ? $"+{LifeManager.Instance.Balance}" : $"{LifeManager.Instance.Balance}";
                 }
                 else
                 {
                     // With a limit of 10 and a balance of +3 this shows "13/7"; the first number
                     // grows as Balance rises and the second shrinks, so they always sum to twice
                     // the limit.
-                    inputAttack = $"{configLife.Value + LifeManager.Instance.Balance}/{configLife.Value - LifeManager.Instance.Balance}";
+                    counterText = $"{configLife.Value + LifeManager.Instance.Balance}/{configLife.Value - LifeManager.Instance.Balance}";
                 }
                 // The shared CardInfo's name is the only text on the counter card, since attack
                 // and health are hidden; SetInfo is what makes the card redraw it.
-                LifeCounterCardInfo.displayedName = $"{inputAttack}"; // render
+                LifeCounterCardInfo.displayedName = counterText; // render
                 card.SetInfo(LifeCounterCardInfo);
             }
         }
