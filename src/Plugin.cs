@@ -32,7 +32,7 @@ namespace extended_scales
             Log = Logger;
             Directory = Info.Location;
             // The returned Id is what ties the counter card to the LifeCounterBackground texture.
-            var LifeCounterApp = InscryptionAPI.Card.CardAppearanceBehaviourManager.Add(PluginGuid, "LifeCounterApp", typeof(LifeCounterBackground)).Id;
+            var LifeCounterApp = CardAppearanceBehaviourManager.Add(PluginGuid, "LifeCounterApp", typeof(LifeCounterBackground)).Id;
             // a stolen card to act as our 'spawn prefab' 
             LifeCounterCardInfo = CardManager.New("extended_scales", "Life_Counter", "0", 0, 0);
             LifeCounterCardInfo.AddAppearances(LifeCounterApp);
@@ -144,7 +144,7 @@ namespace extended_scales
             // Directory holds the plugin DLL path, so textures are read from an Artwork folder
             // beside it. Each call reads the file again and makes a new texture, and it throws if
             // the file is missing.
-            byte[] fileData = File.ReadAllBytes(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Directory), "Artwork/", path));
+            byte[] fileData = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(Directory), "Artwork/", path));
             // The 2x2 size is a placeholder; LoadImage resizes the texture to the image.
             Texture2D tex = new Texture2D(2, 2);
             tex.LoadImage(fileData);
