@@ -40,10 +40,8 @@ namespace extended_scales.patches
                 // draw.
                 Plugin.UpdateLifeCounter();
                 // oh my god its math :daista:
-                Vector3 inputPosition = new Vector3(-2.87f, 6.83f, -0.6f);
-                Plugin.LifeCounterObject.transform.localPosition = inputPosition;
-                Quaternion inputRotation = Quaternion.Euler(15, 325, 0);
-                Plugin.LifeCounterObject.transform.localRotation = inputRotation;
+                Plugin.LifeCounterObject.transform.localPosition = new Vector3(-2.87f, 6.83f, -0.6f);
+                Plugin.LifeCounterObject.transform.localRotation = Quaternion.Euler(15, 325, 0);
                 Plugin.LifeCounterObject.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
             }
         }
