@@ -53,8 +53,8 @@ namespace DiskCardGame
     public class CardTriggerHandler
     {
         // There are no abilities here, so nothing responds to a trigger.
-        public bool RespondsToTrigger(Trigger trigger, object[] otherArgs) => false;
-        public IEnumerator OnTrigger(Trigger trigger, object[] otherArgs) { yield break; }
+        public bool RespondsToTrigger(Trigger trigger, params object[] otherArgs) => false;
+        public IEnumerator OnTrigger(Trigger trigger, params object[] otherArgs) { yield break; }
     }
 
     public class PlayableCard : Card

@@ -41,7 +41,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new();
         public Transform transform { get; } = new();
-        public GameObject gameObject => this;
 
         /// <summary>Adds the component and runs its Awake, as the engine does.</summary>
         public Component AddComponent(Type type)

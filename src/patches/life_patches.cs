@@ -5,7 +5,6 @@ using System.Collections;
 using InscryptionAPI.Card;
 using UnityEngine;
 using System.Linq;
-using System;
 using System.Collections.Generic;
 
 namespace extended_scales.patches
@@ -56,7 +55,7 @@ namespace extended_scales.patches
                 {
                     // The field is not cleared; later null checks depend on Unity reporting
                     // destroyed objects as null.
-                    GameObject.Destroy(Plugin.LifeCounterObject.gameObject);
+                    GameObject.Destroy(Plugin.LifeCounterObject);
                 }
             }
         }
@@ -76,7 +75,7 @@ namespace extended_scales.patches
                 List<CardSlot> attackingSlots = playerIsAttacker ? BoardManager.Instance.PlayerSlotsCopy : BoardManager.Instance.OpponentSlotsCopy;
                 // These are copies, so pruning empty and zero-attack slots does not touch the
                 // board.
-                attackingSlots.RemoveAll((CardSlot x) => x.Card == null || x.Card.Attack == 0);
+                attackingSlots.RemoveAll(x => x.Card == null || x.Card.Attack == 0);
                 bool atLeastOneAttacker = attackingSlots.Count > 0;
                 yield return __instance.InitializePhase(attackingSlots, playerIsAttacker);
                 if (specialSequencer != null)
@@ -174,9 +173,9 @@ namespace extended_scales.patches
                     yield return new WaitForSeconds(0.15f);
                     foreach (CardSlot cardSlot in attackingSlots)
                     {
-                        if (cardSlot.Card != null && cardSlot.Card.TriggerHandler.RespondsToTrigger(Trigger.AttackEnded, Array.Empty<object>()))
+                        if (cardSlot.Card != null && cardSlot.Card.TriggerHandler.RespondsToTrigger(Trigger.AttackEnded))
                         {
-                            yield return cardSlot.Card.TriggerHandler.OnTrigger(Trigger.AttackEnded, Array.Empty<object>());
+                            yield return cardSlot.Card.TriggerHandler.OnTrigger(Trigger.AttackEnded);
                         }
                     }
                 }
@@ -197,7 +196,6 @@ namespace extended_scales.patches
                     // The extra pause applies only when attacks took place.
                     yield return new WaitForSeconds(0.15f);
                 }
-                yield break;
             }
         }
     }
